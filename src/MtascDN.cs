@@ -48,6 +48,11 @@ namespace Obdalia
 			m_obj = new Object();
 		}
 
+		public void Set(Object o)
+		{
+			m_obj = o;
+		} // Set
+
 	} // class MtObjectAE
 
 	public class MtObject
