@@ -182,7 +182,7 @@ namespace Obdalia
 			if (arySize == 0 && (type == MtType.classDscr || type == MtType.classObj))
 			{
 				s = (m_ary[0].obj as MtObject);
-				h = (s).m_ary;
+				h = (s == null) ? new MtObjectAE[0] : (s).m_ary;
 
 				for (j = 0; j < h.Length; j++)
 				{
@@ -201,7 +201,7 @@ namespace Obdalia
 		public Object mo(int i)
 		{
 			Object ret;
-			if (i == 0 || i < arySize)
+			if ((i == 0 || i < arySize) && m_ary[i] != null)
 				ret = m_ary[i].obj;
 			else
 				ret = null;
@@ -210,9 +210,9 @@ namespace Obdalia
 
 		public Object mo(string na)
 		{
-			// The member must exist, because m returns null when no name matches.
+			// m returns null when no name matches, and so does mo.
 			MtObject klass = m(na);
-			return (klass.m_ary[0].obj);
+			return (klass == null ? null : klass.m_ary[0].obj);
 		} // mo
 
 		public Object obj
@@ -223,7 +223,7 @@ namespace Obdalia
 				// wrapper array rather than the values.
 				if (m_ary.GetLength(0) == 1)
 				{
-					return (m_ary[0].obj);
+					return (m_ary[0] == null ? null : m_ary[0].obj);
 				}
 
 				else if (m_ary.GetLength(0) > 1)

@@ -39,6 +39,10 @@ public class MtObjectTests
 		Assert.Same(inner, outer.m(0));
 		Assert.Equal(1.5, outer.m(0).obj);
 		Assert.Null(outer.m(1));
+
+		MtObject empty = new MtObject();
+		Assert.Null(empty.obj);
+		Assert.Null(empty.mo(0));
 	}
 
 	[Fact]
@@ -78,6 +82,8 @@ public class MtObjectTests
 		Assert.Equal("Accel", klass.m("accel").name);
 		Assert.Equal(10, klass.mo("speed"));
 		Assert.Null(klass.m("Jerk"));
+		Assert.Null(klass.mo("Jerk"));
+		Assert.Null(new MtObject(null, MtObject.MtType.classObj, 0).m("Speed"));
 		Assert.Equal(20, new MtObject(members, MtObject.MtType.classDscr, 0).mo("ACCEL"));
 		Assert.Null(new MtObject(members, MtObject.MtType.systemObj, 0).m("Speed"));
 	}
