@@ -249,6 +249,7 @@ namespace Obdalia
 
 		// Hilfsvariable
 		private UInt32 pMtdrv;
+		private Boolean disposed;
 
 		private Int32 iSrc;
 		private Int32 iSrcPrv;
@@ -307,7 +308,8 @@ namespace Obdalia
 			if (result < 0)
 				result += 256;
 
-			for (int j = 0; j < result; j++)
+			// Only the first size entries fit into data0 and data1.
+			for (int j = 0; j < result && j < size; j++)
 			{
 				data0[j] = *(double*)((byte*)ptrDbl0 + j * (int)sizeof(double));
 				data1[j] = *(double*)((byte*)ptrDbl1 + j * (int)sizeof(double));
@@ -316,14 +318,15 @@ namespace Obdalia
 		} // TraceRead
 
 		/// <summary>
-		/// Native buffers and the runtime object are freed only on Dispose(true), because there is
-		/// no finalizer path.
+		/// Native buffers and the runtime object are freed only on the first Dispose(true), because
+		/// there is no finalizer path.
 		/// </summary>
 		protected virtual void Dispose(Boolean disposing)
 		{
-			if (disposing)
+			if (disposing && !disposed)
 			{
 				Destructor();
+				disposed = true;
 			} // if
 		} // Dispose
 

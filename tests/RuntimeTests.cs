@@ -59,6 +59,15 @@ public class RuntimeTests
 				Assert.Equal(cycles[j] + 30, log.data1[j]);
 			}
 		}
+
+		// A log smaller than what the ring gained keeps the first size entries.
+		using (MtdCtrlLog small = new MtdCtrlLog(4, "drv1"))
+		{
+			small.TraceRead(Acd, Acr, 0, 1);
+			Thread.Sleep(40);
+			Assert.True(small.TraceRead(Acd, Acr, 0, 1) > 4);
+			Assert.Equal(small.data0[0] + 300, small.data0[3]);
+		}
 	}
 
 	[Fact]
@@ -70,6 +79,8 @@ public class RuntimeTests
 		Mtasc.Close();
 		Thread.Sleep(20);
 		Assert.Equal(0, log.TraceRead(Acd, Acr, 0, 1));
+		log.Dispose();
+		// A second Dispose must not free the buffers again.
 		log.Dispose();
 	}
 }
