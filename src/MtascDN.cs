@@ -38,8 +38,7 @@ namespace Obdalia
 		{
 			get
 			{
-				Object rs = m_obj;
-				return (rs);
+				return (m_obj);
 			}
 		} // getobj
 
@@ -176,19 +175,17 @@ namespace Obdalia
 			int j;
 			MtObject s = null;
 			MtObjectAE[] h = null;
-			MtObjectAE _m = null;
 			// Only a scalar class object or descriptor has members. Slot 0 holds an MtObject whose
 			// slots are the members. Names match case-insensitively, and the first match wins.
 			if (arySize == 0 && (type == MtType.classDscr || type == MtType.classObj))
 			{
 				s = (m_ary[0].obj as MtObject);
-				h = (s == null) ? new MtObjectAE[0] : (s).m_ary;
+				h = (s == null) ? new MtObjectAE[0] : s.m_ary;
 
 				for (j = 0; j < h.Length; j++)
 				{
-					_m = h[j];
-					MtObject m = (_m.obj as MtObject);
-					if (!(m == null) && String.Compare(m.name, na, true) == 0)
+					MtObject m = (h[j].obj as MtObject);
+					if (m != null && String.Compare(m.name, na, true) == 0)
 					{
 						return (m);
 					}
