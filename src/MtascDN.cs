@@ -208,8 +208,8 @@ namespace Obdalia
 		public Object mo(string na)
 		{
 			// m returns null when no name matches, and so does mo.
-			MtObject klass = m(na);
-			return (klass == null ? null : klass.m_ary[0].obj);
+			MtObject member = m(na);
+			return (member == null ? null : member.m_ary[0].obj);
 		} // mo
 
 		public Object obj
