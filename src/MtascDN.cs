@@ -280,8 +280,8 @@ namespace Obdalia
 
 		unsafe private void Destructor()
 		{
-			Module1.Free((void*)ptrDbl0);
-			Module1.Free((void*)ptrDbl1);
+			Module1.Free(ptrDbl0);
+			Module1.Free(ptrDbl1);
 			Module1.MtReleaseObj(pMtdrv);
 		}
 
@@ -300,7 +300,7 @@ namespace Obdalia
 			// For example, a previous index of 250 and a new one of 4 give 4 - 250 + 256 = 10 new
 			// samples. The first call leaves iSrcPrv at -1, so it returns 0.
 			if (iSrcPrv >= 0)
-				result = ((Int32)iSrc - (Int32)iSrcPrv);
+				result = (iSrc - iSrcPrv);
 
 			if (result < 0)
 				result += 256;
@@ -308,8 +308,8 @@ namespace Obdalia
 			// Only the first size entries fit into data0 and data1.
 			for (int j = 0; j < result && j < size; j++)
 			{
-				data0[j] = *(double*)((byte*)ptrDbl0 + j * (int)sizeof(double));
-				data1[j] = *(double*)((byte*)ptrDbl1 + j * (int)sizeof(double));
+				data0[j] = ptrDbl0[j];
+				data1[j] = ptrDbl1[j];
 			}
 			return (result);
 		} // TraceRead
