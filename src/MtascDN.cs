@@ -269,9 +269,9 @@ namespace Obdalia
 			ptrDbl0 = (Double*)Module1.Malloc(2048);
 			ptrDbl1 = (Double*)Module1.Malloc(2048);
 
-			IntPtr _pinMtdrv = Marshal.StringToHGlobalAnsi(drv);
-			pMtdrv = Module1.MtGetObj((SByte*)_pinMtdrv.ToPointer(), 0);
-			Marshal.FreeHGlobal(_pinMtdrv);
+			IntPtr _mem = Marshal.StringToHGlobalAnsi(drv);
+			pMtdrv = Module1.MtGetObj((SByte*)_mem.ToPointer(), 0);
+			Marshal.FreeHGlobal(_mem);
 
 			// First call:
 			iSrcPrv = -1;
